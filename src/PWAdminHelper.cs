@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using PWProvider;
+using static PWProvider.PWApi;
 using System.Runtime.InteropServices;
 
 namespace Bentley.OpenPlantSDK.PWApiExt
@@ -235,6 +236,22 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                     }
                 }
             }
+            return lApiError;
+        }
+
+        //Create Environment
+        public int CreateEnvironment(string strEnvName, string strEnvDesc)
+        {
+            int lApiError = 0;
+            IntPtr ptrName = Marshal.StringToHGlobalUni(strEnvName);
+            IntPtr ptrDesc = Marshal.StringToHGlobalUni(strEnvDesc);
+            unsafe
+            {
+                if (1 != aaApi_CreateEnvironment((char*)ptrName.ToPointer(), (char*)ptrDesc.ToPointer()))
+                    lApiError = aaApi_GetLastErrorId();
+            }
+            Marshal.FreeHGlobal(ptrName);
+            Marshal.FreeHGlobal(ptrDesc);
             return lApiError;
         }
     

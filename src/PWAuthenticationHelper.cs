@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using PWProvider;
+using static PWProvider.PWApi;
 using System.Runtime.InteropServices;
 
 namespace Bentley.OpenPlantSDK.PWApiExt
@@ -76,6 +77,31 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                 }
             }
             return lSameFlag;
+        }
+
+        //Get the user of the active session
+        public unsafe int GetCurrentUserName(out string strUserName)
+        {
+            strUserName = null;
+            void* hDatasource = aaApi_GetActiveDatasource();
+            if (null == hDatasource)
+                return -1;
+            strUserName = new string(aaApi_GetDatasourceStringProperty(aaAttributeId.DATASOURCE_STRINGPROPID_USER, hDatasource));
+            return 0;
+        }
+
+        //Get the active session's datasource, its user name and its password
+        public unsafe int GetCurrentDataSourceName(ref string strUserName, out string strDSName, out string strPwdName)
+        {
+            strDSName = null;
+            strPwdName = null;
+            void* hDatasource = aaApi_GetActiveDatasource();
+            if (null == hDatasource)
+                return -1;
+            strDSName = new string(aaApi_GetDatasourceStringProperty(aaAttributeId.DATASOURCE_STRINGPROPID_NAME, hDatasource));
+            strUserName = new string(aaApi_GetDatasourceStringProperty(aaAttributeId.DATASOURCE_STRINGPROPID_USER, hDatasource));
+            strPwdName = new string(aaApi_GetDatasourceStringProperty(aaAttributeId.DATASOURCE_STRINGPROPID_PASSWORD, hDatasource));
+            return 0;
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using PWProvider;
+using static PWProvider.PWApi;
 using System.Runtime.InteropServices;
 
 namespace Bentley.OpenPlantSDK.PWApiExt
