@@ -120,7 +120,7 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                             strStateName = new string(ptr);
                             listStates.Add(strStateName);
                         }
-                        break;
+                        return 0;
                     }
                 }
             }
@@ -211,7 +211,7 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                                 listWrkFlws.Add(strStateName);
                             }
                         }
-                        break;
+                        return 0;
                     }
                 }
             }

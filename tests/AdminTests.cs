@@ -19,9 +19,9 @@ public class AdminTests
         PWHelper pw = Pw.SignIn();
         Assert.Equal(0, pw.GetAllWorkFlowNames(out List<string> workflows));
         Assert.Equal(new[] { "Design", "Simple" }, workflows);
-        pw.GetAllStateNames("Simple", out List<string> states);
+        Assert.Equal(0, pw.GetAllStateNames("Simple", out List<string> states));
         Assert.Equal(new[] { "WIP", "Approved" }, states);
-        pw.GetAllStateNames("NoSuchWorkflow", out states);
+        Assert.NotEqual(0, pw.GetAllStateNames("NoSuchWorkflow", out states));
         Assert.Empty(states);
     }
 
@@ -29,7 +29,7 @@ public class AdminTests
     public void ListsTheStatesAGroupMayUse()
     {
         PWHelper pw = Pw.SignIn();
-        pw.GetAllValidStatesName("Design", "Designers", out List<string> states);
+        Assert.Equal(0, pw.GetAllValidStatesName("Design", "Designers", out List<string> states));
         Assert.Equal(new[] { "WIP", "Review" }, states);
         pw.GetAllValidStatesName("Design", "Administrators", out states);
         Assert.Equal(new[] { "Approved" }, states);
