@@ -99,13 +99,13 @@ namespace Bentley.OpenPlantSDK.PWApiExt
 
         public int GetAllStates(string strWrkFlwName, out List<string> listStates)
         {
-            int i, j, noOfGroups, lWrkFlwID;
+            int i, j, noOfWrkFlws, lWrkFlwID;
             string name;
             listStates = new List<string>();
             unsafe
             {
-                noOfGroups = aaApi_SelectAllWorkflows();
-                for (i = 0; i < noOfGroups; i++)
+                noOfWrkFlws = aaApi_SelectAllWorkflows();
+                for (i = 0; i < noOfWrkFlws; i++)
                 {
                     name = new string(aaApi_GetWorkflowStringProperty(aaAttributeId.WRKFLW_STRINGPROPID_NAME, i));
                     if (0 == strWrkFlwName.CompareTo(name))
@@ -181,16 +181,16 @@ namespace Bentley.OpenPlantSDK.PWApiExt
             return lApiError;
         }
 
-        public int GetAllValidStates(string strWrkFlwName, string strGroupName, out List<string> listWrkFlws)
+        public int GetAllValidStates(string strWrkFlwName, string strGroupName, out List<string> listStates)
         {
-            int i, j, noOfGroups, lWrkFlwID, lGroupID;
+            int i, j, noOfWrkFlws, lWrkFlwID, lGroupID;
             string name;
-            listWrkFlws = new List<string>();
+            listStates = new List<string>();
             unsafe
             {
-                noOfGroups = aaApi_SelectAllWorkflows();
+                noOfWrkFlws = aaApi_SelectAllWorkflows();
                 lGroupID = GetGroupID(strGroupName);
-                for (i = 0; i < noOfGroups; i++)
+                for (i = 0; i < noOfWrkFlws; i++)
                 {
                     name = new string(aaApi_GetWorkflowStringProperty(aaAttributeId.WRKFLW_STRINGPROPID_NAME, i));
                     if (0 == strWrkFlwName.CompareTo(name))
@@ -208,7 +208,7 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                             if (noOfTransInPossible > 0 || noOfTransPossible > 0)
                             {
                                 strStateName = new string(ptr);
-                                listWrkFlws.Add(strStateName);
+                                listStates.Add(strStateName);
                             }
                         }
                         return 0;
@@ -221,7 +221,7 @@ namespace Bentley.OpenPlantSDK.PWApiExt
 
         public int GetGroupID(string strGroupName)
         {
-            int lApiError = 0;
+            int lGroupID = 0;
             int i;
             int noOfGroups = aaApi_SelectAllGroups();
             for (i = 0; i < noOfGroups; i++)
@@ -231,12 +231,12 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                     string name = new string(aaApi_GetGroupStringProperty(aaAttributeId.GROUP_STRINGPROPID_NAME, i));
                     if (0 == strGroupName.ToUpper().CompareTo(name.ToUpper()))
                     {
-                        lApiError = aaApi_GetGroupNumericProperty(aaAttributeId.GROUP_NUMPROPID_ID, i);
-                        return lApiError;
+                        lGroupID = aaApi_GetGroupNumericProperty(aaAttributeId.GROUP_NUMPROPID_ID, i);
+                        return lGroupID;
                     }
                 }
             }
-            return lApiError;
+            return lGroupID;
         }
 
         //Create Environment
