@@ -82,8 +82,6 @@ namespace Bentley.OpenPlantSDK.PWApiExt
 
                     lwrkflwID = aaApi_GetDocumentNumericProperty(aaAttributeId.DOC_NUMPROPID_WRKFLWID, i);
                     m_AdminHelperObj.GetWorkFlowName(lwrkflwID, out docProps.strWrkflw);
-                    int DocumentID = aaApi_GetDocumentNumericProperty(aaAttributeId.DOC_NUMPROPID_ID, i);
-                    int lProjectId = aaApi_GetDocumentNumericProperty(aaAttributeId.DOC_NUMPROPID_PROJECTID, i);
                     listDocProps.Add(docProps);                    
                 }                    
             }
