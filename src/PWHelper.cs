@@ -29,7 +29,7 @@ namespace Bentley.OpenPlantSDK.PWApiExt
         private PWDocumentHelper m_DocHelperInst;
         public int Connection;
 
-        unsafe static void* sessionHandle = (void*)0;
+        unsafe static void* sessionHandle = null;
 
 
         public unsafe PWHelper()
@@ -230,11 +230,11 @@ namespace Bentley.OpenPlantSDK.PWApiExt
         public int PostPCFtoPW(structDgnToPWArgs args)
         {
             int lApiError = 0;
-            string strNull = "";
+            string strEmpty = "";
             int lDocID = 0;
 
-            lApiError = m_DocHelperInst.ImportDgnToPW(args.strFilePath, args.strProjectName, strNull, strNull, 
-                                                      args.strDGNVersion, strNull, strNull, strNull, 
+            lApiError = m_DocHelperInst.ImportDgnToPW(args.strFilePath, args.strProjectName, strEmpty, strEmpty, 
+                                                      args.strDGNVersion, strEmpty, strEmpty, strEmpty, 
                                                       args.lApplicationId, out lDocID);
 
             return lApiError;
@@ -361,18 +361,18 @@ namespace Bentley.OpenPlantSDK.PWApiExt
         public unsafe int SetWorkingDirDlg()
         {
             int lRetVal = 0;
-            IntPtr strWorkingDir;
-            char* pWrkingDir;
-            strWorkingDir = Marshal.StringToHGlobalUni("~Select Working Directory~");
-            pWrkingDir = (char*)strWorkingDir.ToPointer();
+            IntPtr ptrTitle;
+            char* pTitle;
+            ptrTitle = Marshal.StringToHGlobalUni("~Select Working Directory~");
+            pTitle = (char*)ptrTitle.ToPointer();
             try
             {
-                if (1 != aaApi_SetWorkingDirectoryDlg(0, pWrkingDir, (uint)aaModes.ASW_LIMITTOUSRLOC))
+                if (1 != aaApi_SetWorkingDirectoryDlg(0, pTitle, (uint)aaModes.ASW_LIMITTOUSRLOC))
                     lRetVal = 1;                
             }
             finally
             {
-                Marshal.FreeHGlobal(strWorkingDir);
+                Marshal.FreeHGlobal(ptrTitle);
             }
             return lRetVal;
         }
@@ -466,11 +466,10 @@ namespace Bentley.OpenPlantSDK.PWApiExt
 
         public unsafe int GetProjectIDFromFileName(string FileName)
         {
-            IntPtr ptrPrj = Marshal.StringToHGlobalUni(FileName);
-            char* pStrPrj = null;
-            pStrPrj = (char*)ptrPrj.ToPointer();
-            int PID = aaApi_GetProjectIdFromFileName2(pStrPrj);
-            Marshal.FreeHGlobal(ptrPrj);
+            IntPtr ptrFile = Marshal.StringToHGlobalUni(FileName);
+            char* pStrFile = (char*)ptrFile.ToPointer();
+            int PID = aaApi_GetProjectIdFromFileName2(pStrFile);
+            Marshal.FreeHGlobal(ptrFile);
             return PID;
         }
 
@@ -499,16 +498,16 @@ namespace Bentley.OpenPlantSDK.PWApiExt
         {
             int i;
             int lRetVal = 0;
-            char* str = (char*)Marshal.AllocHGlobal(500).ToPointer();
-            IntPtr ptrPrj = Marshal.StringToHGlobalUni(strOutputDir);
-            char* strONative = (char*)ptrPrj.ToPointer();
+            char* pStrFile = (char*)Marshal.AllocHGlobal(500).ToPointer();
+            IntPtr ptrOutputDir = Marshal.StringToHGlobalUni(strOutputDir);
+            char* strONative = (char*)ptrOutputDir.ToPointer();
             
             for (i = 0; i < nItems; i++)
             {
-                if (0 != aaApi_CopyOutDocument(projIds[i], docIds[i], strONative, str, 250))
+                if (0 != aaApi_CopyOutDocument(projIds[i], docIds[i], strONative, pStrFile, 250))
                     lRetVal += 1;
             }
-            Marshal.FreeHGlobal(ptrPrj);
+            Marshal.FreeHGlobal(ptrOutputDir);
             return lRetVal;
         }
 
@@ -517,12 +516,12 @@ namespace Bentley.OpenPlantSDK.PWApiExt
         {
             int lRetCode;
 
-            IntPtr ptrPrj = Marshal.StringToHGlobalUni(localFolderPath);
-            char* strOutputDir = (char*)ptrPrj.ToPointer();
+            IntPtr ptrLocalFolder = Marshal.StringToHGlobalUni(localFolderPath);
+            char* strOutputDir = (char*)ptrLocalFolder.ToPointer();
 
-            IntPtr ptrport = Marshal.StringToHGlobalUni(pwFolderPath);
-            int PWprojId = aaApi_GetProjectIdByNamePath((char*)ptrport.ToPointer());
-            Marshal.FreeHGlobal(ptrport);
+            IntPtr ptrPWFolder = Marshal.StringToHGlobalUni(pwFolderPath);
+            int PWprojId = aaApi_GetProjectIdByNamePath((char*)ptrPWFolder.ToPointer());
+            Marshal.FreeHGlobal(ptrPWFolder);
 
             lRetCode = aaApi_CopyOutProject(PWprojId, strOutputDir);
             if (lRetCode == 0)
