@@ -114,11 +114,7 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                         int lNoOfStates = aaApi_SelectStatesByWorkflow(lWrkFlwID);
                         for(j = 0; j < lNoOfStates; j++)
                         {
-                            string strStateName;
-                            char* ptr;
-                            ptr = aaApi_GetStateStringProperty(aaAttributeId.STATE_STRINGPROPDID_NAME, j);
-                            strStateName = new string(ptr);
-                            listStates.Add(strStateName);
+                            listStates.Add(new string(aaApi_GetStateStringProperty(aaAttributeId.STATE_STRINGPROPDID_NAME, j)));
                         }
                         return 0;
                     }

@@ -65,17 +65,11 @@ namespace Bentley.OpenPlantSDK.PWApiExt
                     DocumentProps docProps = new DocumentProps();
                     int lwrkflwID,lstateID;
 
-                    char* pDocName;
-                    pDocName = aaApi_GetDocumentStringProperty(aaAttributeId.DOC_STRINGPROPID_DONAMEEXT, i);
-                    docProps.strDocName = new string(pDocName);
+                    docProps.strDocName = new string(aaApi_GetDocumentStringProperty(aaAttributeId.DOC_STRINGPROPID_DONAMEEXT, i));
 
-                    char* versionChar;
-                    versionChar = aaApi_GetDocumentStringProperty(aaAttributeId.DOC_STRINGPROPID_VERSION, i);
-                    docProps.strDocVersion = new string(versionChar);
+                    docProps.strDocVersion = new string(aaApi_GetDocumentStringProperty(aaAttributeId.DOC_STRINGPROPID_VERSION, i));
 
-                    char* descChar;
-                    descChar = aaApi_GetDocumentStringProperty(aaAttributeId.DOC_STRINGPROPID_DESCRIPTION, i);                    
-                    docProps.strDocDescription = new string(descChar);
+                    docProps.strDocDescription = new string(aaApi_GetDocumentStringProperty(aaAttributeId.DOC_STRINGPROPID_DESCRIPTION, i));
 
                     lstateID= aaApi_GetDocumentNumericProperty(aaAttributeId.DOC_NUMPROPID_STATEID, i);
                     m_AdminHelperObj.GetStateName(lstateID, out docProps.strState);
