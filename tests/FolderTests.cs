@@ -7,11 +7,11 @@ public class FolderTests
     public void CreatesAndFindsFolders()
     {
         PWHelper pw = Pw.SignIn();
-        Assert.Equal(0, pw.CreateFolder("Plant", "Job19\\Job19Sub"));
-        Assert.Equal(1, pw.IsFolderExists("plant\\job19\\JOB19SUB"));
-        Assert.Equal(pw.GetProjectID("Plant\\Job19\\Job19Sub"), pw.GetProjectIDFromDMSFolderName("Job19Sub"));
-        Assert.NotEqual(0, pw.CreateFolder("Plant", "Job19"));
-        Assert.NotEqual(0, pw.CreateFolder("NoSuchFolder", "Job19"));
+        Assert.Equal(0, pw.CreateFolder("Plant", "Utilities\\Steam"));
+        Assert.Equal(1, pw.IsFolderExists("plant\\utilities\\STEAM"));
+        Assert.Equal(pw.GetProjectID("Plant\\Utilities\\Steam"), pw.GetProjectIDFromDMSFolderName("Steam"));
+        Assert.NotEqual(0, pw.CreateFolder("Plant", "Utilities"));
+        Assert.NotEqual(0, pw.CreateFolder("NoSuchFolder", "Utilities"));
         Assert.Equal(0, pw.IsFolderExists("Plant\\NoSuchFolder"));
         Assert.Equal(-1, pw.GetProjectIDFromDMSFolderName("NoSuchFolder"));
     }
@@ -20,9 +20,9 @@ public class FolderTests
     public void ChecksThatFoldersShareTheirStorage()
     {
         PWHelper pw = Pw.SignIn();
-        Assert.Equal(0, pw.CreateFolder("Archive", "Job20"));
-        Assert.Equal(2, pw.getStorageId("Archive\\Job20"));
+        Assert.Equal(0, pw.CreateFolder("Archive", "Retired"));
+        Assert.Equal(2, pw.getStorageId("Archive\\Retired"));
         Assert.Equal(1, pw.IsStorageValid("Plant", "Plant\\Piping"));
-        Assert.Equal(0, pw.IsStorageValid("Plant", "Archive\\Job20"));
+        Assert.Equal(0, pw.IsStorageValid("Plant", "Archive\\Retired"));
     }
 }
